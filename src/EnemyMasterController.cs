@@ -47,7 +47,7 @@ public class EnemyMasterController : MonoBehaviour {
 	
 	// Use this for initialization
 	void Start () {
-
+		StartWave();
 	}
 	
 	/// <summary>
