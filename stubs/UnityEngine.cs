@@ -161,18 +161,20 @@ public sealed class GameObject : ComponentHolder {
 	internal override GameObject owner { get { return this; } }
 
 	// A new GameObject stands in the scene; Engine.Prefab takes it out.
-	public GameObject( string name ) {
+	public GameObject( string name, params Type[] components ) {
 		this.name = name;
-		AddComponent<Transform>();
+		AddComponent( typeof( Transform ) );
+		foreach( Type type in components ) AddComponent( type );
 		Engine.scene.Add( this );
 	}
 
-	public T AddComponent<T>() where T : Component, new() {
-		T c = new T();
+	public Component AddComponent( Type type ) {
+		Component c = (Component)Activator.CreateInstance( type );
 		c.gameObject = this;
 		components.Add( c );
 		return c;
 	}
+	public T AddComponent<T>() where T : Component { return (T)AddComponent( typeof( T ) ); }
 
 	public static GameObject Find( string name ) { return Engine.scene.Find( g => g.name == name ); }
 
