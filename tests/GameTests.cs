@@ -46,6 +46,15 @@ public class GameTests {
 	static ShipController Ship { get { return GameObject.Find( "Raumschiff" ).GetComponent<ShipController>(); } }
 	static TextMesh Banner { get { return GameObject.Find( "WaveText" ).GetComponent<TextMesh>(); } }
 	
+	// The one shot that the first enemy of a new game fires with this shootType once enemies may fire.
+	static GameObject FireOnceAllowed( int shootType ) {
+		Load( "Game" );
+		Run( 6.5f );
+		EnemyController enemy = Enemies()[0];
+		enemy.shootType = shootType;
+		return Added( () => enemy.DoShoot() ).Single();
+	}
+	
 	static GameObject Spawn( GameObject prefab, Vector3 at ) {
 		return ( GameObject ) Object.Instantiate( prefab, at, new Quaternion( 0, 0, 0, 1 ) );
 	}
@@ -154,11 +163,7 @@ public class GameTests {
 	
 	[Fact]
 	public void LaserBeamTurnsSolidAfterASecondAndGoesATenthLater() {
-		Load( "Game" );
-		Run( 6.5f );
-		EnemyController enemy = Enemies()[0];
-		enemy.shootType = 3;
-		GameObject beam = Added( () => enemy.DoShoot() ).Single();
+		GameObject beam = FireOnceAllowed( 3 );
 		Assert.False( beam.collider.enabled );
 		Run( 0.95f );
 		Assert.False( beam.collider.enabled );
@@ -170,11 +175,7 @@ public class GameTests {
 	
 	[Fact]
 	public void SeekerTurnsToTheShipUntilZMinusFive() {
-		Load( "Game" );
-		Run( 6.5f );
-		EnemyController enemy = Enemies()[0];
-		enemy.shootType = 4;
-		GameObject seeker = Added( () => enemy.DoShoot() ).Single();
+		GameObject seeker = FireOnceAllowed( 4 );
 		Ship.transform.position = new Vector3( 4, 0, -7 );
 		Run( 0.3f );
 		Vector3 aim = Ship.transform.position - seeker.transform.position;
