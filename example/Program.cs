@@ -47,7 +47,7 @@ public static class Program {
 				GameController game = master.GetComponent<GameController>();
 				Console.WriteLine( "{0,6:0.00} s  {1}  banner \"{2}\"  enemies {3,2}  score {4,4}  lives {5}  extra {6,2}  dead {7}  invincible {8}",
 					Time.time, Application.loadedLevelName, GameObject.Find( "WaveText" ).GetComponent<TextMesh>().text,
-					Engine.scene.Count( g => g.GetComponent<EnemyController>() != null && !g.GetComponent<EnemyController>().dead ),
+					Engine.scene.Select( g => g.GetComponent<EnemyController>() ).Count( e => e != null && !e.dead ),
 					game.score, game.lives, ship.extra, ship.isDead(), ship.isInvincible );
 			}
 		}

@@ -8,6 +8,7 @@ public class iTween : MonoBehaviour {
 	private Vector3[] path;
 	private float startTime;
 	private float time;
+	private float length;
 
 	// Key, value, key, value … into a Hashtable.
 	public static Hashtable Hash( params object[] args ) {
@@ -25,14 +26,13 @@ public class iTween : MonoBehaviour {
 		tween.path = ( Vector3[] ) args["path"];
 		tween.time = Convert.ToSingle( args["time"] );
 		tween.startTime = Time.time;
+		for( int i = 1; i < tween.path.Length; i++ ) {
+			tween.length += ( tween.path[i] - tween.path[i - 1] ).magnitude;
+		}
 	}
 
 	void Update() {
 		if( path == null ) return;
-		float length = 0;
-		for( int i = 1; i < path.Length; i++ ) {
-			length += ( path[i] - path[i - 1] ).magnitude;
-		}
 		float way = ( Time.time - startTime ) / time * length;
 		Vector3 pos = path[path.Length - 1];
 		for( int i = 1; i < path.Length && way < length; i++ ) {
