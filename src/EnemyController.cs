@@ -375,6 +375,8 @@ public class EnemyController : ObjektMove {
 	}
 	
 	void AcivateBeam() {	
+		// A kill before this removes the beam, and there is nothing left to activate.
+		if( laserBeam == null ) return;
 		Color c = laserBeam.renderer.material.color;
 		c.a = 1;
 		laserBeam.renderer.material.color = c;

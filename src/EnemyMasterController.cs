@@ -91,8 +91,8 @@ public class EnemyMasterController : MonoBehaviour {
 	void Update () {
 		DoEnemyShoot();
 		
-		// Holding N skips to the next wave.
-		if( Input.GetKey(KeyCode.N) ) {
+		// Pressing N skips to the next wave, once a press.
+		if( Input.GetKeyDown(KeyCode.N) ) {
 			destroyAllActive();
 			StartWave();
 		}

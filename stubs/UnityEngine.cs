@@ -85,7 +85,8 @@ public static class Time {
 }
 
 public static class Input {
-	public static bool GetKey( KeyCode key ) { return Engine.keys.Contains( key ); }
+	// True only in the frame where the key goes down.
+	public static bool GetKeyDown( KeyCode key ) { return Engine.keys.Contains( key ) && !Engine.keysBefore.Contains( key ); }
 }
 
 public static class Application {
@@ -269,6 +270,7 @@ public static class Engine {
 	public static List<GameObject> scene = new List<GameObject>();
 	public static Dictionary<string, Action> levels = new Dictionary<string, Action>();
 	public static HashSet<KeyCode> keys = new HashSet<KeyCode>();
+	internal static HashSet<KeyCode> keysBefore = new HashSet<KeyCode>();
 	internal static string nextLevel;
 	internal static List<GameObject> doomed = new List<GameObject>();
 	internal static List<(MonoBehaviour behaviour, string method, float at)> invokes = new List<(MonoBehaviour, string, float)>();
@@ -329,6 +331,7 @@ public static class Engine {
 			doomed.RemoveAt( 0 );
 			Kill( g );
 		}
+		keysBefore = new HashSet<KeyCode>( keys );
 	}
 
 	// Destroys the object now, sending OnDestroy, and takes its children too.

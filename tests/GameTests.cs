@@ -171,6 +171,18 @@ public class GameTests {
 		Assert.True( beam.collider.enabled );
 		Run( 0.1f );
 		Assert.True( beam == null );
+		
+		// A kill in the second before the beam turns solid leaves no activation to fail.
+		EnemyController enemy = Enemies()[0];
+		enemy.DoShoot();
+		Run( 0.75f );
+		enemy.DestuctObject( 10 );
+		System.IO.TextWriter stderr = System.Console.Error;
+		System.IO.StringWriter errors = new System.IO.StringWriter();
+		System.Console.SetError( errors );
+		Run( 0.5f );
+		System.Console.SetError( stderr );
+		Assert.Equal( "", errors.ToString() );
 	}
 	
 	[Fact]
