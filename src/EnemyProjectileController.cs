@@ -45,12 +45,12 @@ public class EnemyProjectileController : MonoBehaviour {
 		}
 	}
 	
-	private void SpreadShit( ShipController ship ) {
-		Component[] spotLights;
+	private void SpreadHit( ShipController ship ) {
+		Component[] particleSystems;
 
 		// Turns the ship's "PS_Hit" particles to the shot's heading and plays them.
-		spotLights = ship.GetComponentsInChildren( typeof( ParticleSystem ) );
-		foreach( ParticleSystem p in spotLights ) {
+		particleSystems = ship.GetComponentsInChildren( typeof( ParticleSystem ) );
+		foreach( ParticleSystem p in particleSystems ) {
 			if( p.name == "PS_Hit" ) {
 				p.transform.rotation = gameObject.transform.rotation;
 				p.transform.Rotate(0,0,0);
@@ -72,7 +72,7 @@ public class EnemyProjectileController : MonoBehaviour {
 				gController.RemoveLive();
 				ship.SetHit();
 				if( !ship.isDead() ) {
-					SpreadShit( ship );		
+					SpreadHit( ship );		
 				}
 				o = GameObject.Find( "Shaker" );
 				ShakerScript shakerScript = (ShakerScript)o.GetComponent("ShakerScript");
