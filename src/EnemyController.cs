@@ -382,7 +382,6 @@ public class EnemyController : ObjektMove {
 		laserBeam.renderer.material.color = c;
 		laserBeam.collider.enabled = true;
 		
-		ShipController ship = ( ShipController ) FindObjectOfType( typeof(ShipController));
 		Invoke( "DeacivateBeam", 0.1f);
 	}
 	
