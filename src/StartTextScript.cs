@@ -24,19 +24,19 @@ public class StartTextScript : MonoBehaviour {
 	}
 	
 	void OnMouseUp() {
-		GameObject faderHandler = (GameObject)GameObject.Find("Fader");
+		GameObject faderHandler = GameObject.Find("Fader");
 		FaderScript faderscript = (FaderScript) faderHandler.GetComponent("FaderScript");
 		
 		faderscript.FadeDown();
 		// The one second delay lets the fade and launch play before the level is replaced.
 		Invoke("Load", 1);
 		
-		GameObject duese1 = (GameObject)GameObject.Find("Duese1");
+		GameObject duese1 = GameObject.Find("Duese1");
 		duese1.particleSystem.Play();
-		GameObject duese2 = (GameObject)GameObject.Find("Duese2");
+		GameObject duese2 = GameObject.Find("Duese2");
 		duese2.particleSystem.Play();
 		
-		ship = (GameObject)GameObject.Find("Raumschiff");
+		ship = GameObject.Find("Raumschiff");
 		// Stopping the animation first keeps it from overriding the velocity-driven launch.
 		ship.animation.Stop();
 		startShip = true;
