@@ -76,9 +76,9 @@ public class EnemyMasterController : MonoBehaviour {
 	
 	public void ShowText( string text ) {
 		GameObject o = GameObject.Find("WaveText");
-		TextMesh TextMesh = (TextMesh)o.GetComponent("TextMesh");
-		TextMesh.text = text;
-		TextMesh.color = new Color( 1, 1, 1, 0);
+		TextMesh textMesh = (TextMesh)o.GetComponent("TextMesh");
+		textMesh.text = text;
+		textMesh.color = new Color( 1, 1, 1, 0);
 		
 		// Stop then Play restarts the banner. animstate 1 fades in to alpha 0.5 at 0.25 per second
 		// (2 s), 2 fades out over the next 2 s, and 0 is idle.
@@ -99,20 +99,20 @@ public class EnemyMasterController : MonoBehaviour {
 		
 		if( animstate == 1 ) {
 			GameObject o = GameObject.Find("WaveText");
-			TextMesh TextMesh = (TextMesh)o.GetComponent("TextMesh");
-			Color newColor = TextMesh.color;
+			TextMesh textMesh = (TextMesh)o.GetComponent("TextMesh");
+			Color newColor = textMesh.color;
 			newColor.a += Time.deltaTime / 4;
-			TextMesh.color = newColor;
+			textMesh.color = newColor;
 			if( newColor.a >= 0.5f ) 
 				animstate = 2;
 		}
 		
 		if( animstate == 2 ) {
 			GameObject o = GameObject.Find("WaveText");
-			TextMesh TextMesh = (TextMesh)o.GetComponent("TextMesh");
-			Color newColor = TextMesh.color;
+			TextMesh textMesh = (TextMesh)o.GetComponent("TextMesh");
+			Color newColor = textMesh.color;
 			newColor.a -= Time.deltaTime / 4;
-			TextMesh.color = newColor;
+			textMesh.color = newColor;
 			if( newColor.a <= 0 ) 
 				animstate = 0;
 		}
@@ -236,10 +236,8 @@ public class EnemyMasterController : MonoBehaviour {
 	public void DoEnemyShoot() {
 		if( Time.time > nextEnemyFire ) {
 			// A higher speedUpLevel shortens the interval between enemy shots.
-			float enemyFireRate2 = enemyFireRate / ( 1 + speedUpLevel );
-			nextEnemyFire = Time.time + enemyFireRate2;
+			nextEnemyFire = Time.time + enemyFireRate / ( 1 + speedUpLevel );
 			
-			int randomEnemey = Random.Range(0, enemys.Count-1);
 			int index = 0;			
 			foreach( GameObject o in enemys ) {
 				EnemyController eController = (EnemyController) o.GetComponent("EnemyController");
@@ -248,7 +246,7 @@ public class EnemyMasterController : MonoBehaviour {
 					index++;
 			}
 
-			randomEnemey = Random.Range(0, index);
+			int randomEnemey = Random.Range(0, index);
 			
 			index = 0;
 			// The pick indexes the whole list by position. DoShoot itself still refuses an enemy
@@ -269,6 +267,6 @@ public class EnemyMasterController : MonoBehaviour {
 			Destroy( obj );	
 		}
 		
-		enemys = new ArrayList();;
+		enemys = new ArrayList();
 	}
 }
