@@ -206,8 +206,8 @@ public class EnemyMasterController : MonoBehaviour {
 			}
 		}
 		
-                // Marching and shooting start 3 s after the last fly-in begins, matching the 3 s
-                // path. The ship's firing is held until then too.
+                // Marching and shooting start 3 s after the last launch slot, when every 3 s path
+                // is done. The ship's firing is held until then too.
                 timeIndex += 3;
 
 		
