@@ -7,7 +7,8 @@ using Xunit;
 [assembly: CollectionBehavior( DisableTestParallelization = true )]
 
 /// <summary>
-/// One test a job, each through the scenes that the start builds, then the rules they rest on.
+/// A test for each thing the game does, through the scenes that the start builds, then the rules
+/// they rest on.
 /// </summary>
 public class GameTests {
 	
@@ -105,7 +106,7 @@ public class GameTests {
 	}
 	
 	[Fact]
-	public void HoldingNSkipsToTheNextWaveWithoutTheHint() {
+	public void PressingNSkipsToTheNextWaveWithoutTheHint() {
 		Load( "Game" );
 		EnemyController[] first = Enemies();
 		Engine.keys.Add( KeyCode.N );
